@@ -5,6 +5,7 @@
  * Its licence check always refuses. gcc builds it as DrateRoAP.dll.so (stubs/DrateRoAP.targets),
  * the file name .NET loads for DllImport("DrateRoAP.dll") on Linux.
  */
+#include <errno.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -21,6 +22,28 @@
 #define ERROR_OK 0
 #define ERROR_INIT_FAILED (-1)
 #define ERROR_LICENSE_VALIDATION_FAILED (-3)
+
+/* Result codes of the responses, as the enums of src/DrateRoLib.cs number them. */
+#define RES_SUCCESS 0
+#define SET_PEN_NAME_RES_FAULT 1
+#define SET_PEN_LED_STATE_RES_NSP_TYPE 1
+#define SET_PEN_LED_STATE_RES_NSP_STATE 2
+#define GET_PEN_LED_STATE_RES_NO_RSP 2
+#define BUZZER_SET_FREQ_ERROR 1
+#define BUZZER_SET_BUZZ_TIME_ERROR 2
+#define BUZZER_SET_FREQ_BUZZ_TIME_ERROR 3
+#define BUZZER_SET_NSP 4
+#define SET_TIMEOUT_VALUE_RES_ILLEGAL_VALUE 2
+#define GET_PEN_HDWRDIST_RES_NO_RSP 2
+
+/* LED_TYPE_E runs from 1 to LED_TYPE_NUM. */
+#define LED_TYPE_NUM 5
+/* A pen's memory: 16 bytes a coordinate kept, out of 1 MiB. */
+#define MEMORY_BYTES_PER_COORDINATE 16
+#define MEMORY_BYTES (1024 * 1024)
+#define PEN_NAME_BYTES 24
+#define SHUTDOWN_TIME_MAX 1800
+#define SECONDS_A_DAY 86400
 
 /* Event callbacks; their signatures mirror the native delegates of DigitalPenAP. */
 typedef void (*pen_event_fn)(uint64_t time, const char *serial, int type);
@@ -54,6 +77,12 @@ typedef struct pen
     /* The RTC was rtc_base seconds at rtc_since (monotonic ms) and counts on in seconds. */
     uint64_t rtc_base, rtc_since;
     int trans_mode;
+    char name[PEN_NAME_BYTES + 1];
+    /* LED states by type: the one kept, and a temporary one shown until led_tmp_until
+       (monotonic ms; UINT64_MAX until it is disabled). */
+    uint8_t led[LED_TYPE_NUM + 1], led_tmp[LED_TYPE_NUM + 1];
+    uint64_t led_tmp_until[LED_TYPE_NUM + 1];
+    uint16_t ttv;
     coordinate_t *memory;
     size_t memory_count, memory_size;
     struct pen *next;
@@ -79,8 +108,24 @@ typedef struct digital_pen_ap
     pthread_mutex_t lock;
 } digital_pen_ap_t;
 
-typedef struct { int32_t res; } rsp_res_t;        /* tsdpen_rsp_bluetooth_disconnection_reason_t */
-typedef struct { uint8_t charge; } battery_changed_t; /* tsdpen_battery_changed_t */
+/* The structs of src/DrateRoLib.cs, byte for byte. rsp_res_t stands for each response that holds
+   only its result: tsdpen_rsp_bluetooth_disconnection_reason_t, tsdpen_rsp_set_pen_name_t,
+   tsdpen_rsp_set_pen_led_state_t, tsdpen_rsp_set_buzzer_t and tsdpen_rsp_set_timeout_val_t. */
+typedef struct { int32_t res; } rsp_res_t;
+typedef struct { uint8_t charge; } tsdpen_battery_changed_t;
+typedef struct { int32_t res; uint8_t name[PEN_NAME_BYTES]; } tsdpen_rsp_get_pen_name_t;
+typedef struct { uint8_t type, state; } led_list_unit_s;
+typedef struct { int32_t res; led_list_unit_s details[LED_TYPE_NUM]; } tsdpen_rsp_get_pen_led_state_t;
+typedef struct { uint8_t type, state, is_enable, is_contd, time_sec; } led_tmp_state_s;
+typedef struct
+{
+    uint32_t onoff, buzz_freq, buzz_time, buzz_interval_ms, once_buzz_count, once_valid;
+} tsdpen_buzzer_set_t;
+typedef struct { int32_t res; uint16_t ttv; } tsdpen_rsp_get_timeout_val_t;
+typedef struct { int32_t is_get_all; uint32_t st_rtc; uint8_t day; } hdwrdist_set_ts_t;
+typedef struct { uint32_t rtc, hdwr_evt_cnt; } hdwrdist_list_unit_t;
+typedef struct { uint32_t list_cnt; hdwrdist_list_unit_t list[30 * 16]; } hdwrdist_list_t;
+typedef struct { int32_t res; hdwrdist_list_t p_list; } tsdpen_rsp_get_pen_hdwrdist_t;
 
 /* The library makes one instance a process; the stand-in remembers the one made last. */
 static digital_pen_ap_t *last;
@@ -222,6 +267,7 @@ static void pen_line(digital_pen_ap_t *ap, pen_t *pen, char *line)
             snprintf(pen->sw, sizeof pen->sw, "%s", field[5]);
             pen->type = (int)a;
             pen->battery = (int)b;
+            snprintf(pen->name, sizeof pen->name, "%.24s", pen->serial);
             pen->rtc_since = clock_ms(CLOCK_MONOTONIC);
             pen->connected = 1;
             pthread_mutex_unlock(&ap->lock);
@@ -247,7 +293,7 @@ static void pen_line(digital_pen_ap_t *ap, pen_t *pen, char *line)
     }
     else if (n == 2 && strcmp(field[0], "battery") == 0 && number(field[1], &a))
     {
-        battery_changed_t evt = { (uint8_t)a };
+        tsdpen_battery_changed_t evt = { (uint8_t)a };
         pthread_mutex_lock(&ap->lock);
         pen->battery = (int)a;
         pthread_mutex_unlock(&ap->lock);
@@ -296,6 +342,10 @@ static int read_pen(digital_pen_ap_t *ap, pen_t *pen)
 {
     char *start = pen->line, *end;
     ssize_t n = recv(pen->fd, pen->line + pen->line_len, sizeof pen->line - 1 - pen->line_len, 0);
+    if (n < 0 && errno == EINTR)
+    {
+        return 1;
+    }
     if (n <= 0)
     {
         return 0;
@@ -324,6 +374,7 @@ static void *serve(void *arg)
     for (;;)
     {
         size_t count = 2, i = 2;
+        int ready;
         struct pollfd *fds;
         pen_t **pen, *p;
         /* Only this thread changes the list of pens, so it reads it without the lock. */
@@ -342,7 +393,14 @@ static void *serve(void *arg)
         {
             fds[i].events = POLLIN;
         }
-        if (poll(fds, count, -1) < 0 || fds[0].revents != 0)
+        ready = poll(fds, count, -1);
+        if (ready < 0 && errno == EINTR)
+        {
+            /* A signal came first: poll again. */
+            free(fds);
+            continue;
+        }
+        if (ready < 0 || fds[0].revents != 0)
         {
             free(fds);
             return NULL;
@@ -419,6 +477,334 @@ int servePens(void)
     ap->serving = 1;
     pthread_create(&ap->thread, NULL, serve, ap);
     return ERROR_OK;
+}
+
+/* The connected pen with this serial, or NULL; called with the lock held. */
+static pen_t *find_pen(digital_pen_ap_t *ap, const char *serial)
+{
+    pen_t *pen;
+    for (pen = ap->pens; pen != NULL; pen = pen->next)
+    {
+        if (pen->connected && serial != NULL && strcmp(pen->serial, serial) == 0)
+        {
+            return pen;
+        }
+    }
+    return NULL;
+}
+
+/* Answers through a response callback where the pen is connected and the callback registered. */
+static void respond(rsp_fn fn, const pen_t *pen, const char *serial, void *evt)
+{
+    if (pen != NULL && fn != NULL)
+    {
+        fn(serial, evt);
+    }
+}
+
+/* Commands. Each answers a connected pen on the caller's thread, through the callback named,
+   after the lock is let go. A pen found under the lock is only tested against NULL after it. */
+
+void getPenInfo(digital_pen_ap_t *ap, const char *serial)
+{
+    char mac[64], hw[64], sw[64];
+    int type = 0, battery = 0, used = 0;
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL)
+    {
+        memcpy(mac, pen->mac, sizeof mac);
+        memcpy(hw, pen->hw, sizeof hw);
+        memcpy(sw, pen->sw, sizeof sw);
+        type = pen->type;
+        battery = pen->battery;
+        used = (int)(pen->memory_count * MEMORY_BYTES_PER_COORDINATE);
+    }
+    pthread_mutex_unlock(&ap->lock);
+    if (pen != NULL && ap->on_info != NULL)
+    {
+        ap->on_info(now_ms(), serial, type, mac, battery, (int)((int64_t)used * 100 / MEMORY_BYTES),
+                    used, hw, sw);
+    }
+}
+
+void clearPenMemory(digital_pen_ap_t *ap, const char *serial)
+{
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL)
+    {
+        pen->memory_count = 0;
+    }
+    pthread_mutex_unlock(&ap->lock);
+}
+
+/* Sends each coordinate kept, oldest first, with the time it was written. */
+void beginGetPenData(digital_pen_ap_t *ap, const char *serial)
+{
+    coordinate_t *kept = NULL;
+    size_t count = 0, i;
+    int type = 0;
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL && pen->memory_count > 0)
+    {
+        count = pen->memory_count;
+        kept = malloc(count * sizeof *kept);
+        memcpy(kept, pen->memory, count * sizeof *kept);
+        type = pen->type;
+    }
+    pthread_mutex_unlock(&ap->lock);
+    for (i = 0; i < count && ap->on_coordinate != NULL; i++)
+    {
+        ap->on_coordinate(kept[i].time, serial, type, kept[i].page, kept[i].x, kept[i].y,
+                          kept[i].force);
+    }
+    free(kept);
+}
+
+void setPenRTC(digital_pen_ap_t *ap, const char *serial, uint64_t rtc)
+{
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL)
+    {
+        pen->rtc_base = rtc;
+        pen->rtc_since = clock_ms(CLOCK_MONOTONIC);
+    }
+    pthread_mutex_unlock(&ap->lock);
+}
+
+void getPenRTC(digital_pen_ap_t *ap, const char *serial)
+{
+    uint64_t rtc = 0;
+    int type = 0;
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL)
+    {
+        rtc = pen_rtc(pen);
+        type = pen->type;
+    }
+    pthread_mutex_unlock(&ap->lock);
+    if (pen != NULL && ap->on_rtc != NULL)
+    {
+        ap->on_rtc(now_ms(), serial, type, rtc);
+    }
+}
+
+/* Mode 0 sends each coordinate at once; any other only keeps it. */
+void setPenTransMode(digital_pen_ap_t *ap, const char *serial, int mode)
+{
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL)
+    {
+        pen->trans_mode = mode;
+    }
+    pthread_mutex_unlock(&ap->lock);
+}
+
+/* A name of at most 24 bytes becomes the pen's name; a longer one is refused. */
+void SetCurrentPenNameExpose(digital_pen_ap_t *ap, const char *serial, const char *name)
+{
+    rsp_res_t evt = { SET_PEN_NAME_RES_FAULT };
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL && name != NULL && strlen(name) <= PEN_NAME_BYTES)
+    {
+        snprintf(pen->name, sizeof pen->name, "%s", name);
+        evt.res = RES_SUCCESS;
+    }
+    pthread_mutex_unlock(&ap->lock);
+    respond(ap->on_set_name, pen, serial, &evt);
+}
+
+/* The name in 24 bytes, NUL-padded; a 24-byte name has no NUL. */
+void GetCurrentPenNameExpose(digital_pen_ap_t *ap, const char *serial)
+{
+    tsdpen_rsp_get_pen_name_t evt;
+    pen_t *pen;
+    memset(&evt, 0, sizeof evt);
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL)
+    {
+        memcpy(evt.name, pen->name, strlen(pen->name));
+    }
+    pthread_mutex_unlock(&ap->lock);
+    respond(ap->on_get_name, pen, serial, &evt);
+}
+
+/* Checks a LED's type and state. A LED_STATE_E value has one or more of the colour bits 0x07,
+   with or without the flashing bit 0x80, and nothing else. */
+static int32_t led_check(int type, int state)
+{
+    if (type < 1 || type > LED_TYPE_NUM)
+    {
+        return SET_PEN_LED_STATE_RES_NSP_TYPE;
+    }
+    if ((state & 0x07) == 0 || (state & ~0x87) != 0)
+    {
+        return SET_PEN_LED_STATE_RES_NSP_STATE;
+    }
+    return RES_SUCCESS;
+}
+
+void SetCurrentPenLedExpose(digital_pen_ap_t *ap, const char *serial, const led_list_unit_s *unit)
+{
+    rsp_res_t evt = { led_check(unit->type, unit->state) };
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL && evt.res == RES_SUCCESS)
+    {
+        pen->led[unit->type] = unit->state;
+    }
+    pthread_mutex_unlock(&ap->lock);
+    respond(ap->on_set_led, pen, serial, &evt);
+}
+
+/* Enabled, the LED shows tmp->state for time_sec seconds, or until it is disabled where
+   is_contd; disabled, its temporary state is dropped. */
+void SetCurrentPenLedTemporaryExpose(digital_pen_ap_t *ap, const char *serial,
+                                     const led_tmp_state_s *tmp)
+{
+    rsp_res_t evt = { tmp->is_enable ? led_check(tmp->type, tmp->state) : RES_SUCCESS };
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL && evt.res == RES_SUCCESS && tmp->type >= 1 && tmp->type <= LED_TYPE_NUM)
+    {
+        pen->led_tmp[tmp->type] = tmp->is_enable ? tmp->state : 0;
+        pen->led_tmp_until[tmp->type] =
+            tmp->is_contd ? UINT64_MAX : clock_ms(CLOCK_MONOTONIC) + tmp->time_sec * 1000u;
+    }
+    pthread_mutex_unlock(&ap->lock);
+    respond(ap->on_set_led_tmp, pen, serial, &evt);
+}
+
+/* The state each LED shows now: the temporary one in force, else the one kept, else 0. */
+void GetCurrentPenLedExpose(digital_pen_ap_t *ap, const char *serial)
+{
+    tsdpen_rsp_get_pen_led_state_t evt;
+    pen_t *pen;
+    int type;
+    memset(&evt, 0, sizeof evt);
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    for (type = 1; type <= LED_TYPE_NUM; type++)
+    {
+        evt.details[type - 1].type = (uint8_t)type;
+        if (pen != NULL)
+        {
+            int temporary = pen->led_tmp[type] != 0 && clock_ms(CLOCK_MONOTONIC) < pen->led_tmp_until[type];
+            evt.details[type - 1].state = temporary ? pen->led_tmp[type] : pen->led[type];
+        }
+    }
+    pthread_mutex_unlock(&ap->lock);
+    evt.res = pen != NULL ? RES_SUCCESS : GET_PEN_LED_STATE_RES_NO_RSP;
+    if (ap->on_get_led != NULL)
+    {
+        ap->on_get_led(serial, &evt);
+    }
+}
+
+/* onoff 0 is always accepted; with onoff 1 the frequency and the buzz time are checked. */
+void SetCurrentPenBuzzerExpose(digital_pen_ap_t *ap, const char *serial, const tsdpen_buzzer_set_t *b)
+{
+    int freq_wrong = (b->buzz_freq <= 1000 || b->buzz_freq >= 4000) && b->buzz_freq != 2000;
+    int time_wrong = b->buzz_time <= 1;
+    rsp_res_t evt = { RES_SUCCESS };
+    pen_t *pen;
+    if (b->onoff > 1)
+    {
+        evt.res = BUZZER_SET_NSP;
+    }
+    else if (b->onoff == 1)
+    {
+        evt.res = freq_wrong && time_wrong ? BUZZER_SET_FREQ_BUZZ_TIME_ERROR
+                  : freq_wrong             ? BUZZER_SET_FREQ_ERROR
+                  : time_wrong             ? BUZZER_SET_BUZZ_TIME_ERROR
+                                           : RES_SUCCESS;
+    }
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    pthread_mutex_unlock(&ap->lock);
+    respond(ap->on_set_buzzer, pen, serial, &evt);
+}
+
+void SetShutdownTimeExpose(digital_pen_ap_t *ap, const char *serial, uint16_t ttv)
+{
+    rsp_res_t evt = { ttv > SHUTDOWN_TIME_MAX ? SET_TIMEOUT_VALUE_RES_ILLEGAL_VALUE : RES_SUCCESS };
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL && evt.res == RES_SUCCESS)
+    {
+        pen->ttv = ttv;
+    }
+    pthread_mutex_unlock(&ap->lock);
+    respond(ap->on_set_ttv, pen, serial, &evt);
+}
+
+void GetShutdownTimeExpose(digital_pen_ap_t *ap, const char *serial)
+{
+    tsdpen_rsp_get_timeout_val_t evt = { RES_SUCCESS, 0 };
+    pen_t *pen;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL)
+    {
+        evt.ttv = pen->ttv;
+    }
+    pthread_mutex_unlock(&ap->lock);
+    respond(ap->on_get_ttv, pen, serial, &evt);
+}
+
+/* Counts the coordinates kept by the day of the pen's RTC they were written in: ts->day days
+   (0 means 8, at most 30) from ts->st_rtc. The list goes into *list and with the response. */
+void GetCurrentHandwritingDistributionExpose(digital_pen_ap_t *ap, const char *serial,
+                                             const hdwrdist_set_ts_t *ts, hdwrdist_list_t *list)
+{
+    tsdpen_rsp_get_pen_hdwrdist_t evt;
+    uint32_t days = ts->day == 0 ? 8 : ts->day > 30 ? 30 : ts->day, i;
+    size_t k;
+    pen_t *pen;
+    memset(&evt, 0, sizeof evt);
+    evt.res = GET_PEN_HDWRDIST_RES_NO_RSP;
+    pthread_mutex_lock(&ap->lock);
+    pen = find_pen(ap, serial);
+    if (pen != NULL)
+    {
+        evt.res = RES_SUCCESS;
+        evt.p_list.list_cnt = days;
+        for (i = 0; i < days; i++)
+        {
+            uint64_t start = (uint64_t)ts->st_rtc + (uint64_t)i * SECONDS_A_DAY;
+            evt.p_list.list[i].rtc = (uint32_t)start;
+            for (k = 0; k < pen->memory_count; k++)
+            {
+                if (pen->memory[k].rtc >= start && pen->memory[k].rtc < start + SECONDS_A_DAY)
+                {
+                    evt.p_list.list[i].hdwr_evt_cnt++;
+                }
+            }
+        }
+    }
+    pthread_mutex_unlock(&ap->lock);
+    *list = evt.p_list;
+    if (ap->on_hdwrdist != NULL)
+    {
+        ap->on_hdwrdist(serial, &evt);
+    }
 }
 
 /* Handler registrations: each stores its callback in the instance. */

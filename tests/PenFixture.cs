@@ -41,6 +41,21 @@ namespace DrateRo.AP.Tests
             Ap.ReceivePenBatteryChanged += (string serial, ref tsdpen_battery_changed_t evt) => Events.Add($"battery {serial} {evt.charge}");
             Ap.PenBluetoothDisconnectionReason += (string serial, ref tsdpen_rsp_bluetooth_disconnection_reason_t evt) => Events.Add($"bye {serial} {evt.res}");
             Ap.PenDisconnect += (time, serial, type) => Events.Add($"disconnect {serial} {type}");
+            Ap.PenInfo += (time, serial, type, mac, battery, memoryPercent, memoryUsed, hw, sw) =>
+                Events.Add($"info {serial} {type} {mac} {battery} {memoryPercent} {memoryUsed} {hw} {sw}");
+            Ap.PenRTC += (time, serial, type, rtc) => Events.Add($"rtc {serial} {type} {rtc}");
+            Ap.PenSetName += (string serial, ref tsdpen_rsp_set_pen_name_t evt) => Events.Add($"set name {serial} {evt.res}");
+            Ap.PenPenGetName += (string serial, ref tsdpen_rsp_get_pen_name_t evt) =>
+                Events.Add($"name {serial} {evt.res} {Encoding.ASCII.GetString(evt.name)}");
+            Ap.PenPenSetLed += (string serial, ref tsdpen_rsp_set_pen_led_state_t evt) => Events.Add($"set led {serial} {evt.res}");
+            Ap.PenPenSetLedTemporary += (string serial, ref tsdpen_rsp_set_pen_led_state_t evt) => Events.Add($"set led tmp {serial} {evt.res}");
+            Ap.PenGetLed += (string serial, ref tsdpen_rsp_get_pen_led_state_t evt) =>
+                Events.Add($"led {serial} {evt.res} " + string.Join(" ", evt.details.Select(d => $"{d.type}:{d.state}")));
+            Ap.PenSetBuzzer += (string serial, ref tsdpen_rsp_set_buzzer_t evt) => Events.Add($"buzzer {serial} {evt.res}");
+            Ap.PenSetShutDownTime += (string serial, ref tsdpen_rsp_set_timeout_val_t evt) => Events.Add($"set shutdown {serial} {evt.res}");
+            Ap.PenGetShutDown += (string serial, ref tsdpen_rsp_get_timeout_val_t evt) => Events.Add($"shutdown {serial} {evt.res} {evt.ttv}");
+            Ap.PenGetHandwriting += (string serial, ref tsdpen_rsp_get_pen_hdwrdist_t evt) =>
+                Events.Add($"handwriting {serial} {evt.res} {Distribution(evt.p_list)}");
         }
 
         /// <summary>
@@ -53,6 +68,12 @@ namespace DrateRo.AP.Tests
             while (Events.TryTake(out _))
             {
             }
+        }
+
+        /// <summary>A distribution as text: its count, then rtc:count for each entry.</summary>
+        public static string Distribution(hdwrdist_list_t list)
+        {
+            return string.Join(" ", list.list.Take((int)list.list_cnt).Select(u => $"{u.rtc}:{u.hdwr_evt_cnt}").Prepend(list.list_cnt.ToString()));
         }
 
         /// <summary>The next count events; pen events come on the service's thread.</summary>
