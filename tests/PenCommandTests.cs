@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Xunit;
 
 namespace DrateRo.AP.Tests
@@ -102,9 +101,7 @@ namespace DrateRo.AP.Tests
         [Fact]
         public void BuzzerChecksOnOffFrequencyAndBuzzTime()
         {
-            foreach (var (onoff, freq, time) in new uint[][] { new uint[] { 1, 2000, 100 }, new uint[] { 0, 0, 0 },
-                new uint[] { 1, 1000, 100 }, new uint[] { 1, 3000, 1 }, new uint[] { 1, 4000, 0 }, new uint[] { 2, 2000, 100 } }
-                .Select(v => (v[0], v[1], v[2])))
+            foreach (var (onoff, freq, time) in new (uint, uint, uint)[] { (1, 2000, 100), (0, 0, 0), (1, 1000, 100), (1, 3000, 1), (1, 4000, 0), (2, 2000, 100) })
             {
                 var buzzer = new tsdpen_buzzer_set_t { onoff = onoff, buzz_freq = freq, buzz_time = time };
                 fx.Ap.SetCurrentPenBuzzerExpose("P1", ref buzzer);
