@@ -100,7 +100,7 @@ typedef struct digital_pen_ap
     pen_rtc_fn on_rtc;
     rsp_fn on_bt_reason, on_set_name, on_get_name, on_set_led, on_set_led_tmp, on_get_led,
         on_set_buzzer, on_set_ttv, on_get_ttv, on_hdwrdist, on_battery;
-    /* The pen service: its port, the pipe that wakes its thread to stop, and the pens. The lock
+    /* The pen service: its listening socket, the pipe that wakes its thread to stop, and the pens. The lock
        guards the pens' list and state; no callback is called while it is held. */
     int serving, listen_fd, wake[2];
     pthread_t thread;
@@ -235,6 +235,15 @@ int startPenAP(digital_pen_ap_t *ap, int is_enable_log, const char *file_path, i
     return servePens();
 }
 
+/* Answers through a response callback where the pen is connected and the callback registered. */
+static void respond(rsp_fn fn, const pen_t *pen, const char *serial, void *evt)
+{
+    if (pen != NULL && fn != NULL)
+    {
+        fn(serial, evt);
+    }
+}
+
 /* Reads a whole decimal number that a pen sent; 0 where the text is not one. */
 static int number(const char *text, long *value)
 {
@@ -297,18 +306,12 @@ static void pen_line(digital_pen_ap_t *ap, pen_t *pen, char *line)
         pthread_mutex_lock(&ap->lock);
         pen->battery = (int)a;
         pthread_mutex_unlock(&ap->lock);
-        if (ap->on_battery != NULL)
-        {
-            ap->on_battery(pen->serial, &evt);
-        }
+        respond(ap->on_battery, pen, pen->serial, &evt);
     }
     else if (n == 2 && strcmp(field[0], "bye") == 0 && number(field[1], &a))
     {
         rsp_res_t evt = { (int32_t)a };
-        if (ap->on_bt_reason != NULL)
-        {
-            ap->on_bt_reason(pen->serial, &evt);
-        }
+        respond(ap->on_bt_reason, pen, pen->serial, &evt);
     }
     else if (n == 4 && number(field[1], &a) && number(field[2], &b) && number(field[3], &c))
     {
@@ -491,15 +494,6 @@ static pen_t *find_pen(digital_pen_ap_t *ap, const char *serial)
         }
     }
     return NULL;
-}
-
-/* Answers through a response callback where the pen is connected and the callback registered. */
-static void respond(rsp_fn fn, const pen_t *pen, const char *serial, void *evt)
-{
-    if (pen != NULL && fn != NULL)
-    {
-        fn(serial, evt);
-    }
 }
 
 /* Commands. Each answers a connected pen on the caller's thread, through the callback named,
