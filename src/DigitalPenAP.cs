@@ -890,7 +890,7 @@ namespace DrateRo.AP
         /// <summary>
         /// Whether a service is stopped.
         /// </summary>
-        private bool unLoad;
+        private bool unLoad = true;
         /// <summary>
         /// Native C-type pointer
         /// </summary>

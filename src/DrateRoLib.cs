@@ -250,7 +250,7 @@ public struct hdwrdist_list_t
 	/// <summary>構造体配列の格納件数（1〜30件）</summary>
 	public uint list_cnt;
 	/// <summary>ハードウェア計測回数の値が格納された構造体配列（最大30件まで格納）</summary>
-	[MarshalAs(UnmanagedType.ByValArray, SizeConst = 30 * 16)]
+	[MarshalAs(UnmanagedType.ByValArray, SizeConst = 30)]
 	public hdwrdist_list_unit_t[] list;
 };
 

@@ -124,7 +124,7 @@ typedef struct
 typedef struct { int32_t res; uint16_t ttv; } tsdpen_rsp_get_timeout_val_t;
 typedef struct { int32_t is_get_all; uint32_t st_rtc; uint8_t day; } hdwrdist_set_ts_t;
 typedef struct { uint32_t rtc, hdwr_evt_cnt; } hdwrdist_list_unit_t;
-typedef struct { uint32_t list_cnt; hdwrdist_list_unit_t list[30 * 16]; } hdwrdist_list_t;
+typedef struct { uint32_t list_cnt; hdwrdist_list_unit_t list[30]; } hdwrdist_list_t;
 typedef struct { int32_t res; hdwrdist_list_t p_list; } tsdpen_rsp_get_pen_hdwrdist_t;
 
 /* The library makes one instance a process; the stand-in remembers the one made last. */

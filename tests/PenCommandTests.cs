@@ -135,7 +135,7 @@ namespace DrateRo.AP.Tests
             pen.Send("down", "9 3 3 3", "up");
             fx.Take(3);
             var ts = new hdwrdist_set_ts_t { st_rtc = 0, day = 3 };
-            var list = new hdwrdist_list_t { list = new hdwrdist_list_unit_t[30 * 16] };
+            var list = new hdwrdist_list_t { list = new hdwrdist_list_unit_t[30] };
             fx.Ap.GetCurrentHandwritingDistributionExpose("P1", ref ts, ref list);
             Assert.Equal("3 0:2 86400:0 172800:1", PenFixture.Distribution(list));
             Assert.Equal("handwriting P1 TSDPEN_GET_PEN_HDWRDIST_RES_SUCCESS 3 0:2 86400:0 172800:1", fx.Take(1)[0]);
