@@ -188,8 +188,7 @@ namespace DrateRo.AP
                 // The serial has already been marshalled from an ANSI C string into a managed
                 // string before this method runs, so subscribers may keep it after the callback
                 // returns.
-                string _penSerial = penSerial;
-                PenRTC(time, _penSerial, penType,rtc);
+                PenRTC(time, penSerial, penType,rtc);
             }
         }
         private void PenConnectEventHandler(UInt64 time, [MarshalAs(UnmanagedType.LPStr)] string penSerial, int penType)
@@ -197,8 +196,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenConnected != null)
             {
-                string _penSerial = penSerial;
-                PenConnected(time, _penSerial, penType);
+                PenConnected(time, penSerial, penType);
             }
         }
         private void PenDisconnectEventHandler(UInt64 time, [MarshalAs(UnmanagedType.LPStr)] string penSerial, int penType)
@@ -206,8 +204,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenDisconnect != null)
             {
-                string _penSerial = penSerial;
-                PenDisconnect(time, _penSerial, penType);
+                PenDisconnect(time, penSerial, penType);
             }
         }
         private void PenUpEventHandler(UInt64 time, [MarshalAs(UnmanagedType.LPStr)] string penSerial, int penType)
@@ -215,8 +212,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenUp != null)
             {
-                string _penSerial = penSerial;
-                PenUp(time, _penSerial, penType);
+                PenUp(time, penSerial, penType);
             }
         }
         private void PenDownEventHandler(UInt64 time, [MarshalAs(UnmanagedType.LPStr)] string penSerial, int penType)
@@ -224,8 +220,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenDown != null)
             {
-                string _penSerial = penSerial;
-                PenDown(time, _penSerial, penType);
+                PenDown(time, penSerial, penType);
             }
         }
         private void PenCoordinateEventHandler(UInt64 time, 
@@ -239,9 +234,7 @@ namespace DrateRo.AP
             {
                 // Both strings were marshalled from ANSI C strings; a subscriber may store them
                 // beyond the lifetime of the native buffers.
-                string _penSerial = penSerial;
-                string _pageSerial = pageSerial;
-                PenCoordinate(time, _penSerial, penType, _pageSerial, cx, cy, force);
+                PenCoordinate(time, penSerial, penType, pageSerial, cx, cy, force);
             }
         }
         private void PenPenInfoEventHandler(UInt64 time, 
@@ -265,10 +258,9 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenBluetoothDisconnectionReason != null)
             {
-                string _penSerial = penSerial;
                 // The same ref argument is passed on, so any change a subscriber makes to evt is
                 // made to the struct supplied by the native call.
-                PenBluetoothDisconnectionReason(_penSerial, ref evt);
+                PenBluetoothDisconnectionReason(penSerial, ref evt);
             }
         }
 
@@ -277,8 +269,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenSetName != null)
             {
-                string _penSerial = penSerial;
-                PenSetName(_penSerial, ref evt);
+                PenSetName(penSerial, ref evt);
             }
         }
 
@@ -287,8 +278,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenPenGetName != null)
             {
-                string _penSerial = penSerial;
-                PenPenGetName(_penSerial, ref evt);
+                PenPenGetName(penSerial, ref evt);
             }
         }
 
@@ -297,8 +287,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenPenSetLed != null)
             {
-                string _penSerial = penSerial;
-                PenPenSetLed(_penSerial, ref evt);
+                PenPenSetLed(penSerial, ref evt);
             }
         }
         private void PenPenSetLedTemporaryEventHandler([MarshalAs(UnmanagedType.LPStr)] string penSerial, ref tsdpen_rsp_set_pen_led_state_t evt)
@@ -306,8 +295,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenPenSetLedTemporary != null)
             {
-                string _penSerial = penSerial;
-                PenPenSetLedTemporary(_penSerial, ref evt);
+                PenPenSetLedTemporary(penSerial, ref evt);
             }
         }
         private void PenGetLedEventHandler([MarshalAs(UnmanagedType.LPStr)] string penSerial, ref tsdpen_rsp_get_pen_led_state_t evt)
@@ -315,8 +303,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenGetLed != null)
             {
-                string _penSerial = penSerial;
-                PenGetLed(_penSerial, ref evt);
+                PenGetLed(penSerial, ref evt);
             }
         }
 
@@ -325,8 +312,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenSetShutDownTime != null)
             {
-                string _penSerial = penSerial;
-                PenSetShutDownTime(_penSerial, ref evt);
+                PenSetShutDownTime(penSerial, ref evt);
             }
         }
 
@@ -335,8 +321,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenSetBuzzer != null)
             {
-                string _penSerial = penSerial;
-                PenSetBuzzer(_penSerial, ref evt);
+                PenSetBuzzer(penSerial, ref evt);
             }
         }
 
@@ -345,8 +330,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenGetShutDown != null)
             {
-                string _penSerial = penSerial;
-                PenGetShutDown(_penSerial, ref evt);
+                PenGetShutDown(penSerial, ref evt);
             }
         }
 
@@ -355,8 +339,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (PenGetHandwriting != null)
             {
-                string _penSerial = penSerial;
-                PenGetHandwriting(_penSerial, ref evt);
+                PenGetHandwriting(penSerial, ref evt);
             }
         }
 
@@ -365,8 +348,7 @@ namespace DrateRo.AP
             // Fire the caller requested public event
             if (ReceivePenBatteryChanged != null)
             {
-                string _penSerial = penSerial;
-                ReceivePenBatteryChanged(_penSerial, ref evt);
+                ReceivePenBatteryChanged(penSerial, ref evt);
             }
         }
         #endregion
