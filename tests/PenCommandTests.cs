@@ -81,7 +81,7 @@ namespace DrateRo.AP.Tests
                 var unit = new led_list_unit_s { type = (byte)type, state = (byte)state };
                 fx.Ap.SetCurrentPenLedExpose("P1", ref unit);
             }
-            var tmp = new led_tmp_state_s { type = 2, state = (byte)LED_STATE_E.GREEN_LIGHT_ON, is_enable = true, is_contd = true };
+            var tmp = new led_tmp_state_s { type = (byte)LED_TYPE_E.BLE_CONNECT_LED, state = (byte)LED_STATE_E.GREEN_LIGHT_ON, is_enable = true, is_contd = true };
             fx.Ap.SetCurrentPenLedTemporaryExpose("P1", ref tmp);
             fx.Ap.GetCurrentPenLedExpose("P1");
             tmp.is_enable = false;
